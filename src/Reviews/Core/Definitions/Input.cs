@@ -1,0 +1,4 @@
+namespace FenbeRen.Reviews.Core.Definitions
+{
+    public record Input_UploadFlowDefinition(string SlnJson);
+}
