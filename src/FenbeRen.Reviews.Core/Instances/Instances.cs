@@ -28,3 +28,9 @@ public record Input_SubmitReviewFlows_ByDefinitionId(
     ,Funs.Participant Author
     ,IDictionary<string,IList<string>> Participants
 );
+
+public record Input_ChooseReviewParticipants(
+    string DefinitionId
+    , string InstanceId
+    , IList<string> Participants
+);

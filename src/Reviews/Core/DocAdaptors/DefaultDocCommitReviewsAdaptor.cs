@@ -36,8 +36,8 @@ namespace FenbeRen.Reviews.Core.DocAdaptors {
             }
             var input = new Input_SubmitReviewFlows(
                 docKind, 
-                businessCode: docCode, 
-                founderResource: docCode, 
+                DocCode: docCode, 
+                InstanceId: docCode, 
                 new Participant(authorId, authorName),
                 new Dictionary<string, IList<string>>(0)
             );

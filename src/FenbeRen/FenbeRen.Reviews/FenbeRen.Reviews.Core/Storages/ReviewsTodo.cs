@@ -47,10 +47,10 @@ public class ReviewsTodoBiz : IReviewsTodoBiz
         .SelectMany(user => _defRepo.GetByIdAsync(input.DefinitionId).MapNullableToResult<FlowDefinition, IDomainErr>(() => new DummyErr("404", $"找不到指定的流程定义(id={input.DefinitionId})")), (user, def) => new { user, def })
         .SelectMany(c => _instRepo.GetByIdAsync(input.FlowInstanceId).MapNullableToResult<FlowInstance, IDomainErr>(() => new DummyErr("404", $"找不到指定的流程实例(id={input.FlowInstanceId})")), (c, inst) => new CmdArgs_AddReviewsTodo(
             Definition: c.def,
-            Instance: inst,
+            FlowInstance: inst,
             Owner: new Participant(c.user.Account, c.user.Name),
             Title: input.Title, Description: input.Description, Link: input.Link,
-            PluginFunName: input.FunId, EventId: input.EventId, EventKind: input.EventKind,
+            FunId: input.FunId, EventId: input.EventId, EventKind: input.EventKind,
             OccurredOn: input.OccurredOn, Note: input.Note
         ));
     public async Task<FSharpResult<ReviewsTodo, IDomainErr>> AddTodoAsync(Input_AddReviewsTodo input)
@@ -64,12 +64,12 @@ public class ReviewsTodoBiz : IReviewsTodoBiz
     {
         var cmdargs = new CmdArgs_AddReviewsTodoList(
             Definition: definition,
-            Instance: instance,
+            FlowInstance: instance,
             Owners: owners,
             Title: instance.Title,
             Description: instance.Description,
             Link: instance.Link,
-            PluginFunName: fun.GetIdentifier(),
+            FunId: fun.GetIdentifier(),
             EventId: outmsg.EventId.ToString(),
             EventKind: outmsg.EventKind,
             OccurredOn: DateTimeOffset.Now,
