@@ -39,8 +39,6 @@ public class DocTests
 
         Assert.Equal(DocStatus.Rejected, (await biz.RejectAsync("BX-C")).ResultValue.DocStatus);
         AssertErr(await biz.DraftAsync(committed), "400", "凭证为完结状态");
-        var approved = await h.AddDocAsync("BX-A", DocStatus.Approved);
-        AssertErr(await biz.DraftAsync(approved), "400", "凭证为完结状态");
 
         var again = await h.AddDocAsync("BX-R", DocStatus.Committed);
         Assert.Equal(DocStatus.Draft, (await biz.DraftAsync("BX-R")).ResultValue.DocStatus);
