@@ -125,7 +125,7 @@ public static class FlowInstanceExtensions
     }
 
     public static ReviewConclusion? GetConclusion(this FlowInstance instance)
-        => instance.GetAdditionalData<ReviewConclusion>(RecordKey_FinalResults);
+        => instance.GetAdditionalData<ReviewConclusion?>(RecordKey_FinalResults);
 
     public static FlowInstance SetConclusion(this FlowInstance instance, ReviewConclusion kind)
     {

@@ -1,4 +1,7 @@
 using FenbeRen.Outbox.Core;
+using FenbeRen.Reviews.Core.Definitions;
+using FenbeRen.Reviews.Core.Instances;
+using Itminus.FunFlows.Storages;
 using FenbeRen.Reviews.Core.DocAdaptors;
 using FenbeRen.Reviews.Core.Evts;
 using FenbeRen.Reviews.Core.Funs;
@@ -128,5 +131,15 @@ public class ReviewTests
         var rejected = render.ToDot(h.Definition, await h.InstanceAsync("BX-2"));
         Assert.Contains("\"rejected\" [color=red]", rejected);
         Assert.DoesNotContain("color=green", rejected);
+
+        // 否决没有转移：实例完结而没有审核结论，不显示为批准
+        var noEnd = (await h.Get<IFlowDefinitionDesignerBiz>().UploadAsync(new Input_UploadFlowDefinition(SampleFlow.Json
+            .Replace("reimbursement", "short").Replace("\"Version\": 1", "\"Version\": 2").Replace("否决", "退回")))).ResultValue;
+        await h.Get<IReviewFlowInstanceBiz>().SubmitAsync(new Input_SubmitReviewFlows_ByDefinitionId(noEnd.Id, DocKind, "BX-3", "", Author, Reviewers()));
+        await h.Get<IFlowInvoker>().SignalAsync(h.S, h.Get<IFlowInstanceRepo>(), noEnd, await h.InstanceAsync("BX-3"),
+            ReviewFun.DefaultSignalName, JToken.FromObject(new ReviewOpinion.Fail()));
+        var ended = await h.InstanceAsync("BX-3");
+        Assert.Equal((FlowStatus.Completed, null), (ended.ExecutionStatus, ended.GetConclusion()));
+        Assert.DoesNotContain("color=green", render.ToDot(noEnd, ended));
     }
 }

@@ -29,6 +29,11 @@ public class TodoTests
         Assert.Equal(["wangwu", "zhaoliu"], byEvent.Select(i => i.OwnerId));
         Assert.Equal(["lisi"], (await h.TodosAsync()).Select(t => t.OwnerId));
 
+        var at = DateTimeOffset.Now.AddDays(-1);
+        var listed = (await biz.AddTodosAsync(new CmdArgs_AddReviewsTodoList(h.Definition, await h.InstanceAsync("BX-1"),
+            [new("wangwu", "王五")], "请复核", "差旅", "/docs/BX-1", "dept", "evt-3", "手工", at, "加急"))).ResultValue;
+        Assert.Equal(("请复核", "差旅", "/docs/BX-1", at, "加急"), listed.Select(t => (t.Title, t.Description, t.Link, t.OccurredOn, t.Note)).Single());
+
         var removed = new CmdArgs_RemoveReviewsTodo(todo).Execute(h.Get<IStringLocalizer<ReviewsTodoBiz>>()).ResultValue;
         Assert.Equal((true, false, "zhaoliu"), (removed.ManuallyDeleted, removed.IsProcessed, removed.OwnerId));
     }

@@ -58,14 +58,14 @@ public static class CmdArgs_Extensions
                 cmdargs.Definition,
                 flowInstance,
                 p,
-                flowInstance.Title,
-                flowInstance.Description,
-                flowInstance.Link,
+                cmdargs.Title,
+                cmdargs.Description,
+                cmdargs.Link,
                 cmdargs.FunId,
                 cmdargs.EventId,
                 cmdargs.EventKind,
-                DateTimeOffset.Now,
-                string.Empty).Execute(localizer);
+                cmdargs.OccurredOn,
+                cmdargs.Note).Execute(localizer);
             if (r.IsError)
                 return IDomainFShaprExtensions.ZErr<IList<ReviewsTodo>>(r.ErrorValue);
             var todo = r.ResultValue;
