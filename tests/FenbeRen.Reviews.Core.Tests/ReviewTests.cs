@@ -1,7 +1,6 @@
 using FenbeRen.Outbox.Core;
 using FenbeRen.Reviews.Core.Definitions;
 using FenbeRen.Reviews.Core.Instances;
-using Itminus.FunFlows.Storages;
 using FenbeRen.Reviews.Core.DocAdaptors;
 using FenbeRen.Reviews.Core.Evts;
 using FenbeRen.Reviews.Core.Funs;
@@ -136,8 +135,7 @@ public class ReviewTests
         var noEnd = (await h.Get<IFlowDefinitionDesignerBiz>().UploadAsync(new Input_UploadFlowDefinition(SampleFlow.Json
             .Replace("reimbursement", "short").Replace("\"Version\": 1", "\"Version\": 2").Replace("否决", "退回")))).ResultValue;
         await h.Get<IReviewFlowInstanceBiz>().SubmitAsync(new Input_SubmitReviewFlows_ByDefinitionId(noEnd.Id, DocKind, "BX-3", "", Author, Reviewers()));
-        await h.Get<IFlowInvoker>().SignalAsync(h.S, h.Get<IFlowInstanceRepo>(), noEnd, await h.InstanceAsync("BX-3"),
-            ReviewFun.DefaultSignalName, JToken.FromObject(new ReviewOpinion.Fail()));
+        await h.ReviewAsync("BX-3", new ReviewOpinion.Fail(), noEnd);
         var ended = await h.InstanceAsync("BX-3");
         Assert.Equal((FlowStatus.Completed, null), (ended.ExecutionStatus, ended.GetConclusion()));
         Assert.DoesNotContain("color=green", render.ToDot(noEnd, ended));

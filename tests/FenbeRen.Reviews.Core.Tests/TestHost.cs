@@ -56,8 +56,8 @@ public sealed class TestHost : IAsyncDisposable
 
     public async Task<FlowInstance> InstanceAsync(string id) => (await Get<IFlowInstanceRepo>().GetByIdAsync(id))!;
 
-    public async Task<FSharpResult<IEnumerable<FlowInvocationRecord>, IFlowRunError>> ReviewAsync(string instanceId, ReviewOpinion? opinion)
-        => await Get<IFlowInvoker>().SignalAsync(S, Get<IFlowInstanceRepo>(), Definition, await InstanceAsync(instanceId),
+    public async Task<FSharpResult<IEnumerable<FlowInvocationRecord>, IFlowRunError>> ReviewAsync(string instanceId, ReviewOpinion? opinion, FlowDefinition? definition = null)
+        => await Get<IFlowInvoker>().SignalAsync(S, Get<IFlowInstanceRepo>(), definition ?? Definition, await InstanceAsync(instanceId),
             ReviewFun.DefaultSignalName, opinion is null ? null : JToken.FromObject(opinion));
 
     public async Task<List<string>> EventKindsAsync()
