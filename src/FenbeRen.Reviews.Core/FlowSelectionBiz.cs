@@ -19,9 +19,9 @@ public class FlowSelectionBiz : IFlowSelectionBiz
     }
     public virtual async Task<FSharpResult<FlowSelection, IDomainErr>> AddAsync(Input_NewFlowSelction input)
     {
-        var existsision = await _selectionRepo.FindByCodeAsync(input.SelectionCode);
-        if (existsision != null)
-            return IDomainFShaprExtensions.ZErr<FlowSelection>(new DummyErr("400", $"指定编码的{nameof(FlowSelection)}已经存在(Code={input.SelectionCode},Id={existsision.Id})"));
+        var existing = await _selectionRepo.FindByCodeAsync(input.SelectionCode);
+        if (existing != null)
+            return IDomainFShaprExtensions.ZErr<FlowSelection>(new DummyErr("400", $"指定编码的{nameof(FlowSelection)}已经存在(Code={input.SelectionCode},Id={existing.Id})"));
 
         var definition = await _definitionRepo.GetByIdAsync(input.DefinitionId);
         if (definition == null)

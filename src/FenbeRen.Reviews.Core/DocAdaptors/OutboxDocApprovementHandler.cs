@@ -37,16 +37,16 @@ namespace FenbeRen.Reviews.Core.DocAdaptors {
         protected async virtual Task HandleCoreAsync(ReviewInstanceApproved data, string dockind){
             var handlers = this._reviewOpts.ApprovementHandlers
                 .Where(it => it.Key == dockind);
-            foreach (var (_, validators) in handlers)
+            foreach (var (_, handlerTypes) in handlers)
             {
-                foreach (var vType in validators) {
-                    var validator = this._serviceProvider.GetService(vType) ?? ActivatorUtilities.CreateInstance(this._serviceProvider, vType);
-                    if (validator is not IDocApprovementHandler validatorInst){
-                        throw new Exception($"{validator.GetType()} does not implements {nameof(IDocApprovementHandler)}");
+                foreach (var handlerType in handlerTypes) {
+                    var handler = this._serviceProvider.GetService(handlerType) ?? ActivatorUtilities.CreateInstance(this._serviceProvider, handlerType);
+                    if (handler is not IDocApprovementHandler handlerInst){
+                        throw new Exception($"{handler.GetType()} does not implements {nameof(IDocApprovementHandler)}");
                     }
-                    var isValid = await validatorInst.HandleDocApprovedAsync(data);
-                    // once succeeded,then we don't invoke left validators
-                    if (isValid){
+                    var handled = await handlerInst.HandleDocApprovedAsync(data);
+                    // once succeeded,then we don't invoke left handlers
+                    if (handled){
                         break;
                     }
                 }

@@ -104,13 +104,13 @@ namespace FenbeRen.Reviews.Core.Funs
         public async override Task<IFunResult> ResumeAsync(FunExecutionContext context)
         {
             var signalValue = context.SignalValue;
-            ReviewOpinion? _opinion = signalValue == null ? null : ReviewOpinion.FromSignalValue(signalValue);
-            if (_opinion is null)
+            ReviewOpinion? opinion = signalValue == null ? null : ReviewOpinion.FromSignalValue(signalValue);
+            if (opinion is null)
             {
                 return this.Suspend(context, SignalName, persist: false); // do nothing
             }
 
-            return await _opinion.MatchAsync(async pass =>
+            return await opinion.MatchAsync(async pass =>
             {
                 _logger.LogInformation("单据节点{FunName}通过，{reviewer}: {comment}", this.DisplayName, pass.ReviewerName, pass.Comment);
                 context.Instance.AppendHistoryItem(this.Identifier, pass);
