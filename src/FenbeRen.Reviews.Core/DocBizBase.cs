@@ -47,7 +47,6 @@ public abstract class DocBizBase<TKey, TDoc> : IDocBizBase<TDoc>
     {
         return await _docRepo.FindByCodeAsync(docCode)
             .ZCheckNotNull("404", $"找不到指定的凭证(Code={docCode})")
-            .Select(doc => doc)
             ;
     }
 

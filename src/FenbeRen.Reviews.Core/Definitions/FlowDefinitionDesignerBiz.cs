@@ -40,21 +40,21 @@ namespace FenbeRen.Reviews.Core.Definitions {
                 return FSharpResultFactory.ToErrResult<FlowDefinition,string>("无法反序流程定义");
             }
 
-            def.Area = "审批流";
+            def.Area = Utils.DEFINITION_AREA;
 
             return FSharpResultFactory.ToOkResult<FlowDefinition,string>(def);
         }
 
         public async Task<FSharpResult<FlowDefinition, string>> UploadAsync(Input_UploadFlowDefinition input) {
-            // STEP.2 map input to flow definition
+            // map input to flow definition
             return await MapInputToFlowDefinition(input)
                 .ToTask()
-                // STEP.3 fetch by id | code
-                .SelectMany(def => FSharpResultFactory.ToOkResult<IList<FlowDefinition>, string>(this.FindConflicksAsync(def)), 
-                    (def, conflicks) => new { def, conflicks })
-                // STEP.3.1 check conflicks
-                .SelectMany(c => (c.conflicks.Count() > 0)
-                        .MustFalse($"和已有流程冲突：id={c.conflicks.FirstOrDefault()?.Id}")
+                // fetch by id | code
+                .SelectMany(def => FSharpResultFactory.ToOkResult<IList<FlowDefinition>, string>(this.FindConflictsAsync(def)), 
+                    (def, conflicts) => new { def, conflicts })
+                // check conflicts
+                .SelectMany(c => (c.conflicts.Count() > 0)
+                        .MustFalse($"和已有流程冲突：id={c.conflicts.FirstOrDefault()?.Id}")
                         .ToTask(),
                     (c, valid) => c
                 )
@@ -63,7 +63,7 @@ namespace FenbeRen.Reviews.Core.Definitions {
                 ); 
         }
 
-        private async Task<IList<FlowDefinition>> FindConflicksAsync(FlowDefinition def) {
+        private async Task<IList<FlowDefinition>> FindConflictsAsync(FlowDefinition def) {
             // id first
             var defById = await this._repo.FindAsync(def.Id);
             if (defById is not null) {

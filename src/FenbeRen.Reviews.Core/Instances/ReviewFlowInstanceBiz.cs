@@ -156,7 +156,7 @@ public class ReviewFlowInstanceBiz: IReviewFlowInstanceBiz {
             from participants in MapUserIdListToParticipantsAsync(input.Participants)
             let instanceRepo = this._sp.GetRequiredService<IFlowInstanceRepo>()
             from records in _flowInvoker.SignalAsync(
-                _sp, instanceRepo, definition, instance, "选人",
+                _sp, instanceRepo, definition, instance, RouterFun.DefaultSignalName_选人,
                 Newtonsoft.Json.Linq.JToken.FromObject(participants))
                 .SelectError<IEnumerable<FlowInvocationRecord>, IFlowRunError, IDomainErr>(
                         e => new DummyErr("500",
@@ -206,17 +206,17 @@ public class ReviewFlowInstanceBiz: IReviewFlowInstanceBiz {
         if(blockings.Count == 0){
             return IDomainFShaprExtensions.ZErr<ValueTuple>(new DummyErr("400", "流程并未阻塞（id=" + instance.Id + "）"));
         }
-        var blockedItems = blockings.Select(i => i.Value).FirstOrDefault(i => i.Descriptor?.FunKind == Utils.MapFunTypeToFunKind(typeof(RouterFun)));
-        if(blockedItems is null){
+        var routerBlocking = blockings.Select(i => i.Value).FirstOrDefault(i => i.Descriptor?.FunKind == Utils.MapFunTypeToFunKind(typeof(RouterFun)));
+        if(routerBlocking is null){
             return IDomainFShaprExtensions.ZErr<ValueTuple>(new DummyErr("400", $"流程并未阻塞于{nameof(RouterFun)}（id={instance.Id}）"));
         }
-        var d = blockedItems.Descriptor ?? throw new Exception("未能获取RouterFun描述符");
+        var d = routerBlocking.Descriptor ?? throw new Exception("未能获取RouterFun描述符");
 
         // role:
-        if(!d.Extras.TryGetValue(nameof(RouterFun.Roles), out var a1)) {
+        if(!d.Extras.TryGetValue(nameof(RouterFun.Roles), out var rolesToken)) {
             return IDomainFShaprExtensions.ZOk<ValueTuple>(default(ValueTuple));
         }
-        IList<string>? requiredRoles = a1?.ToObject<IList<string>>();
+        IList<string>? requiredRoles = rolesToken?.ToObject<IList<string>>();
         if(requiredRoles is null || requiredRoles.Count == 0) {
             return IDomainFShaprExtensions.ZOk<ValueTuple>(default(ValueTuple));
         }
